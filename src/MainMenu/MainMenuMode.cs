@@ -1,0 +1,11 @@
+namespace WELLEBEX.MainMenu
+{
+    /// <summary>
+    /// Selects how the main menu is laid out.
+    /// </summary>
+    public enum MainMenuMode
+    {
+        Vanilla,
+        Tabbed
+    }
+}
