@@ -44,8 +44,8 @@ namespace WELLEBEX
             // Initialize crash handler to log all crashes in BepInEx logger
             WELLEBEXCrashHandler.Initialize(this);
 
-            // The Harmony id matches the plugin GUID, so UnpatchSelf in OnDestroy removes only
-            // these patches.
+            // The Harmony id matches the plugin GUID, so UnpatchAll(_harmony.Id) in OnDestroy removes
+            // only these patches, not other plug-ins' patches of the same methods.
             _harmony = new Harmony("mods.jalnodor.zuilib");
             _harmony.PatchAll();
             
@@ -190,7 +190,7 @@ namespace WELLEBEX
             WELLEBEXMainMenu.Shutdown();
             WELLEBEXSettings.Shutdown();
             WELLEBEXCrashHandler.Shutdown();
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(_harmony.Id);
         }
     }
 }

@@ -214,20 +214,19 @@ namespace WELLEBEX.Core
                 expectedVersionLine +
                 $"<b>Installed WELLEBEX-Lib:</b> <color=#81C784>{report.InstalledVersion}</color>";
 
-            // The secondary choice gets focus first, so a stray confirm ignores the error instead
-            // of quitting.
+            // Escape picks the secondary choice, so a stray Escape ignores the error instead of
+            // quitting.
             WELLEBEXPopup.ShowConfirmation(
-                heading: "WELLEBEX-LIB CRASH",
+                title: "WELLEBEX-LIB CRASH",
                 message: body,
-                primaryButtonText: "Close Game",
-                secondaryButtonText: "Ignore",
-                onPrimary: () => Application.Quit(),
-                onSecondary: null,
-                primaryButtonColor: "#EF5350",
-                primaryButtonHoverColor: "#C62828",
-                secondaryButtonColor: "#455A64",
-                isDismissible: true,
-                initialFocus: PopupChoice.Secondary);
+                yesText: "Close Game",
+                noText: "Ignore",
+                onYes: () => Application.Quit(),
+                onNo: null,
+                yesButtonHex: "#EF5350",
+                noButtonHex: "#455A64",
+                dismissOnEscape: true,
+                escapeChoice: PopupChoice.Secondary);
         }
 
         private static string ExtractMissingMemberText(string exceptionTypeName, string message)

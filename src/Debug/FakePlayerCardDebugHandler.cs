@@ -293,7 +293,7 @@ namespace WELLEBEX.Debug
                     Destroy(_voiceIconBtn);
                     _voiceIconBtn = null;
                 }
-                PlayerCardLayoutFix.Apply(_nameRect, _nameText, _voiceSideRect, _voiceSideObj, _voiceChatSliderObj, show: true);
+                PlayerCardLayoutFix.Apply(_nameRect, _nameText, _voiceSideRect, _voiceSideObj, _voiceChatSliderObj, isVoiceActive: true);
             }
 
             UpdateHoverVisibility();

@@ -104,7 +104,7 @@ namespace WELLEBEX.Debug
                         string name = (target != null) ? target.PlayerData.username : "Player";
                         WELLEBEXInfoText.Show($"Test Action #{index} clicked on {name}!", 2.5f, true, true);
                     },
-                    color: $"#{ColorUtility.ToHtmlStringRGB(btnColor)}"
+                    hoverHex: $"#{ColorUtility.ToHtmlStringRGB(btnColor)}"
                 );
                 WELLEBEXInfoText.Show($"Added '{tooltip}' ({WELLEBEXPauseMenu.PlayerActions.Count} total actions)", 2f, true, true);
             });

@@ -142,13 +142,14 @@ namespace WELLEBEX.MainMenu
         }
 
         /// <summary>
-        /// Returns the currently registered buttons, sorted by priority then label.
+        /// Returns the currently registered buttons and RootDrawer's buttons, sorted by priority
+        /// then label: the root view lists both.
         /// </summary>
         public static List<MainMenuButtonRegistration> GetSortedRegistrations()
         {
             // Hidden entries are dropped. Ties on priority fall back to case-insensitive label
             // order, so lower priority values come first.
-            return _registrations
+            return _registrations.Concat(RootDrawer.Buttons)
                 .Where(r => r.IsVisible)
                 .OrderBy(r => r.Priority)
                 .ThenBy(r => r.Label, StringComparer.OrdinalIgnoreCase)
@@ -267,10 +268,10 @@ namespace WELLEBEX.MainMenu
 
             var controller = buttonsParent.gameObject.AddComponent<MainMenuTabController>();
             controller.Initialize(
-                hostButton: hostT.gameObject,
-                findButton: findT.gameObject,
-                settingsButton: setT.gameObject,
-                quitButton: quitT.gameObject
+                hostBtn: hostT.gameObject,
+                joinBtn: findT.gameObject,
+                settingsBtn: setT.gameObject,
+                quitBtn: quitT.gameObject
             );
 
             Plugin.Log.LogInfo("[WELLEBEXMainMenu] Main Menu Tabbed Mode successfully installed!");

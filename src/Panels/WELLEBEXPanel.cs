@@ -60,6 +60,8 @@ namespace WELLEBEX.Panels
         public Button CloseButton { get; internal set; }
         public Button RevertButton { get; internal set; }
         public TMP_Text TitleText { get; internal set; }
+        // The OnItemAdded handler of the current clone, taken off when the next clone is built.
+        internal Action<ISettingItem> ItemAddedHandler;
 
         /// <summary>
         /// Gets the configuration container holding and publishing settings for this panel.
@@ -741,7 +743,8 @@ namespace WELLEBEX.Panels
                 }
 
                 // Subscribe to dynamically added items (including custom native scripts like virtual joysticks)
-                panel.Container.OnItemAdded += (newItem) =>
+                panel.Container.OnItemAdded -= panel.ItemAddedHandler;
+                panel.ItemAddedHandler = (newItem) =>
                 {
                     if (panel.ClonedObject != null)
                     {
@@ -754,6 +757,7 @@ namespace WELLEBEX.Panels
                         }
                     }
                 };
+                panel.Container.OnItemAdded += panel.ItemAddedHandler;
             }
 
             // 4. Update title on Header (prefer label under Panel/, not Content)
@@ -826,7 +830,7 @@ namespace WELLEBEX.Panels
                     revertBtn.interactable = panel.HasPendingChanges;
 
                     // Rename label
-                    var revertText = revertBtnGo.GetComponentInChildren<TextMeshProUGUI>();
+                    var revertText = revertBtnGo.GetComponentInChildren<TextMeshProUGUI>(true);
                     if (revertText != null)
                     {
                         var localized = revertText.GetComponent<LocalizedTextUI>();

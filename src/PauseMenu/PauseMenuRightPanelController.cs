@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using WELLEBEX.Core;
-using WELLEBEX.Reactors;
 using WELLEBEX.Screens;
 
 namespace WELLEBEX.PauseMenu
@@ -13,7 +12,7 @@ namespace WELLEBEX.PauseMenu
     /// Swaps the pause menu's vanilla player list for a cloned container holding a custom panel.
     /// All state is static, and the container is created once and then reused.
     /// </summary>
-    internal static class PauseMenuRightPanelController
+    internal static partial class PauseMenuRightPanelController
     {
         /// <summary>
         /// Compared by reference in SyncWithCurrentDrawer to decide whether the drawer changed and

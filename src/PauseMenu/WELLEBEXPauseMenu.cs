@@ -152,13 +152,14 @@ namespace WELLEBEX.PauseMenu
         }
 
         /// <summary>
-        /// Gets registrations sorted by priority then by display label.
+        /// Gets registrations and RootDrawer's buttons sorted by priority then by display label:
+        /// the root view lists both.
         /// </summary>
         public static List<PauseMenuButtonRegistration> GetSortedRegistrations()
         {
             // Hidden registrations are excluded here. Equal priorities fall back to label order,
             // ignoring case, so the order stays stable.
-            return _registrations.Where(r => r.IsVisible)
+            return _registrations.Concat(RootDrawer.Buttons).Where(r => r.IsVisible)
                                  .OrderBy(r => r.Priority)
                                  .ThenBy(r => r.Label, StringComparer.OrdinalIgnoreCase)
                                  .ToList();

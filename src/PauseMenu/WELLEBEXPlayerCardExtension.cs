@@ -93,7 +93,6 @@ namespace WELLEBEX.PauseMenu
                 if (sliderChild != null) _voiceChatSliderObj = sliderChild.gameObject;
             }
 
-            ApplyPlayerIconOverride();
             RebuildButtons();
         }
 
@@ -107,6 +106,7 @@ namespace WELLEBEX.PauseMenu
             {
                 _nameText.text = TargetPlayer.PlayerData.username;
             }
+            ApplyPlayerIconOverride();
 
             // 1. Destroy existing buttons
             for (int i = 0; i < _spawnedButtons.Count; i++)
@@ -329,16 +329,9 @@ namespace WELLEBEX.PauseMenu
             var popup = WELLEBEX.Popups.WELLEBEXPopup.ShowAlert(
                 title: username.ToUpper() + " - VOICE VOLUME",
                 message: " ",
-                primaryLabel: "DONE",
-                onPrimary: null,
-                primaryColorHex: "#4FC3F7",
-                secondaryLabel: null,
-                onSecondary: null,
-                secondaryColorHex: "#2E7D32",
-                maxInputLength: null,
-                minInputLength: null,
-                captureInput: true,
-                keepOpenOnValidationFailure: true
+                buttonText: "DONE",
+                onDismiss: null,
+                buttonHex: "#4FC3F7"
             );
 
             if (popup == null) return;

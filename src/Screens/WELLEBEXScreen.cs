@@ -450,6 +450,20 @@ namespace WELLEBEX.Screens
                 LastEscConsumedFrame = Time.frameCount;
             }
 
+            // Opening set the game's paused flag (ApplyCursorAndInputLock); closing the open screen
+            // clears it the same way, before OnClosed handlers run.
+            if (CurrentOpenScreen == screen)
+            {
+                try
+                {
+                    IsGamePausedProp?.SetValue(null, false);
+                }
+                catch
+                {
+                    // Ignore.
+                }
+            }
+
             HideScreenInternal(screen);
             InGameUI.RecalculateCursorLock();
         }

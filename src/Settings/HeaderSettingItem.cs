@@ -30,5 +30,15 @@ namespace WELLEBEX.Settings
             )
         {
         }
+
+        /// <summary>
+        /// The full form behind SettingContainer.AddHeader and AddCategory. A null color, style or
+        /// height takes the header's own default (DefaultHeaderColor, normal weight, 52 units); the
+        /// text is always centered.
+        /// </summary>
+        public HeaderSettingItem(string id, string title, Color? color, TMP_FontAsset font, float? fontSize, FontStyles? fontStyle, float? height)
+            : base(id, title, color ?? DefaultHeaderColor, font, fontSize, fontStyle, TextAlignmentOptions.Center, height ?? 52f)
+        {
+        }
     }
 }

@@ -1,0 +1,43 @@
+// Stand-in for the Unity engine's UnityEngine.ColorUtility: HTML colour strings ("#RGB", "#RRGGBB", "#RGBA", "#RRGGBBAA", names).
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static class ColorUtility
+    {
+        private static readonly Dictionary<string, string> names = new Dictionary<string, string>
+        {
+            ["red"] = "FF0000", ["cyan"] = "00FFFF", ["blue"] = "0000FF", ["darkblue"] = "0000A0", ["lightblue"] = "ADD8E6",
+            ["purple"] = "800080", ["yellow"] = "FFFF00", ["lime"] = "00FF00", ["fuchsia"] = "FF00FF", ["white"] = "FFFFFF",
+            ["silver"] = "C0C0C0", ["grey"] = "808080", ["black"] = "000000", ["orange"] = "FFA500", ["brown"] = "A52A2A",
+            ["maroon"] = "800000", ["green"] = "008000", ["olive"] = "808000", ["navy"] = "000080", ["teal"] = "008080",
+            ["aqua"] = "00FFFF", ["magenta"] = "FF00FF",
+        };
+
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = default;
+            if (string.IsNullOrEmpty(htmlString)) return false;
+            string hex;
+            if (htmlString[0] == '#') hex = htmlString.Substring(1);
+            else if (!names.TryGetValue(htmlString.ToLowerInvariant(), out hex)) return false;
+            if (hex.Length == 3 || hex.Length == 4)
+            {
+                var expanded = "";
+                foreach (var ch in hex) expanded += new string(ch, 2);
+                hex = expanded;
+            }
+            if (hex.Length == 6) hex += "FF";
+            if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var v)) return false;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
+
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return $"{c.r:X2}{c.g:X2}{c.b:X2}";
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine's UnityEngine.Time: a fixed 1/60 s frame driven by EngineHost.Step.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        internal static double scaled, unscaled, realtime;
+
+        public static int frameCount { get; internal set; }
+        public static float deltaTime { get; internal set; } = 1f / 60f;
+        public static float unscaledDeltaTime { get; internal set; } = 1f / 60f;
+        public static float timeScale { get; set; } = 1f;
+        public static float time => (float)scaled;
+        public static float unscaledTime => (float)unscaled;
+        public static float realtimeSinceStartup => (float)realtime;
+
+        internal static void Reset()
+        {
+            scaled = unscaled = realtime = 0;
+            frameCount = 0;
+            deltaTime = unscaledDeltaTime = 1f / 60f;
+            timeScale = 1f;
+        }
+
+        internal static void Advance()
+        {
+            frameCount++;
+            unscaledDeltaTime = 1f / 60f;
+            deltaTime = unscaledDeltaTime * timeScale;
+            scaled += deltaTime;
+            unscaled += unscaledDeltaTime;
+            realtime += unscaledDeltaTime;
+        }
+    }
+}
