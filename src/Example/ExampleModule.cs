@@ -33,8 +33,9 @@ namespace WELLEBEX.Example
 
             // A screen is registered once, filled, and opened by its button.
             WELLEBEXScreen screen = WELLEBEXScreen.Register("wellebex_example_screen", "Example Screen");
-            screen.AddCard("example_card", "Example Card", "Cards, entries and buttons fill the right panel.");
-            screen.AddRightButton("example_close", "Close", screen.Close);
+            screen.AddCard("example_card", "Example Card", "Cards and entries fill the right panel.");
+            screen.RootDrawer.AddButton("example_screen_button", "Button", () =>
+                WELLEBEXPopup.ShowInfo("Example Screen", "This button sits in the screen's left column.", "OK", null, "#64B5F6", dismissOnEscape: true));
             pauseMenu.AddButton("example_screen", "Screen", screen.Open);
 
             pauseMenu.AddButton("example_info", "Info Banner", () =>

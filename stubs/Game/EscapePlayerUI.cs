@@ -14,7 +14,8 @@ public class EscapePlayerUI : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     [SerializeField] private Slider voiceChatSlider;
 
     private PlayerController player;
-    private bool hovered;
+
+    internal bool Hovered { get; private set; }
 
     internal void SetParts(Image icon, TMP_Text name, Button kick, GameObject voice, Slider slider)
     {
@@ -44,12 +45,12 @@ public class EscapePlayerUI : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnPointerEnter(PointerEventData eventData)
     {
-        hovered = true;
+        Hovered = true;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnPointerExit(PointerEventData eventData)
     {
-        hovered = false;
+        Hovered = false;
     }
 }

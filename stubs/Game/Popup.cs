@@ -1,7 +1,6 @@
 // Stand-in for the game's Popup: a dialog with a title, a message, Yes/No buttons, a close X and a loading spinner.
 using System;
 using System.Collections;
-using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
