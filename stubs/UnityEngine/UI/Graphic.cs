@@ -11,13 +11,9 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
 
-        // A UI object's transform is a RectTransform (Unity's [RequireComponent(typeof(RectTransform))]).
-        public RectTransform rectTransform =>
-            transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
-
-        // As Unity: the object's CanvasRenderer, added when missing.
-        public CanvasRenderer canvasRenderer =>
-            GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
+        // The engine gives a Graphic's object a RectTransform and a CanvasRenderer (Unity's [RequireComponent]).
+        public RectTransform rectTransform => transform as RectTransform;
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
     }
 
     public abstract class MaskableGraphic : Graphic
