@@ -77,8 +77,10 @@ namespace WELLEBEX.MainMenu
         {
             if (CurrentMode != MainMenuMode.Tabbed) return;
 
-            // Sub-panel open escape guard
-            if (WELLEBEXPanelController.CurrentOpenPanel != null || WELLEBEXPanelController.LastEscConsumedFrame == Time.frameCount) return;
+            // Sub-panel open escape guard, unless a popup sits over the panel: the panel leaves
+            // Escape to the popup then.
+            bool popupShown = InitUI.PopupManager != null && InitUI.PopupManager.GetPopupCount > 0;
+            if ((WELLEBEXPanelController.CurrentOpenPanel != null && !popupShown) || WELLEBEXPanelController.LastEscConsumedFrame == Time.frameCount) return;
 
             // Popup escape guard and fallback
             if (InitUI.PopupManager != null && InitUI.PopupManager.GetPopupCount > 0)

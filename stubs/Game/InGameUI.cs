@@ -91,7 +91,9 @@ public class InGameUI : StaticInstance<InGameUI>
 
     internal void AddPlayerCard(PlayerController player)
     {
-        Instantiate(escapePlayerPrefab, escapePlayerParent).Initialize(player);
+        var card = Instantiate(escapePlayerPrefab, escapePlayerParent);
+        card.name = "EscapePlayerUI_" + player.PlayerData.username;
+        card.Initialize(player);
         ShowPlayerCount();
     }
 

@@ -50,14 +50,14 @@ public class LocalizedString
     }
 }
 
-// Writes its key's string into the TMP text on its object whenever it is enabled.
+// Writes its key's string into the TMP text on its object once, at Start (a component destroyed before then never writes).
 public class LocalizedTextUI : MonoBehaviour
 {
     [SerializeField] private string key;
 
     internal string Key { get => key; set => key = value; }
 
-    private void OnEnable()
+    private void Start()
     {
         var text = GetComponent<TMP_Text>();
         if (text != null && !string.IsNullOrEmpty(key)) text.text = new LocalizedString(key).SimpleLocalize();

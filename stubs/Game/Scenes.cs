@@ -148,13 +148,13 @@ internal static class Scenes
         line.AddComponent<LayoutElement>();
     }
 
-    // A row: the setting's name in Text/OptionText.
+    // A row: the setting's name in Text/OptionText, written in the game's language when the row is built (no LocalizedTextUI).
     private static GameObject Row(string name, Transform content, string key, out TMP_Text label)
     {
         var row = UI(name, content);
         row.AddComponent<LayoutElement>();
         row.AddComponent<HorizontalLayoutGroup>();
-        label = Localized(Text("OptionText", UI("Text", row.transform).transform, ""), key);
+        label = Text("OptionText", UI("Text", row.transform).transform, new LocalizedString(key).SimpleLocalize());
         return row;
     }
 

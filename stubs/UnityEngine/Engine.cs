@@ -467,6 +467,7 @@ namespace UnityEngine
 
         internal static void Step()
         {
+            FlushDestroys(); // Destroy called by a command between frames takes effect before this frame's Start
             Time.Advance();
             Input.BeginFrame();
             var snap = behaviours.ToArray();
@@ -481,12 +482,7 @@ namespace UnityEngine
             ResumeCoroutines();
             foreach (var tm in timers.ToArray())
                 if (Time.scaled >= tm.at - 1e-6) { timers.Remove(tm); DestroyDeferred(tm.obj, 0f); }
-            while (pendingDestroy.Count > 0)
-            {
-                var list = pendingDestroy.ToArray();
-                pendingDestroy.Clear();
-                foreach (var o in list) DestroyNow(o);
-            }
+            FlushDestroys();
             if (pendingScene != null)
             {
                 var name = pendingScene;
@@ -497,6 +493,16 @@ namespace UnityEngine
             objects.RemoveAll(o => o.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
             coroutines.RemoveAll(c => c.done);
+        }
+
+        private static void FlushDestroys()
+        {
+            while (pendingDestroy.Count > 0)
+            {
+                var list = pendingDestroy.ToArray();
+                pendingDestroy.Clear();
+                foreach (var o in list) DestroyNow(o);
+            }
         }
 
         internal static void Reset()

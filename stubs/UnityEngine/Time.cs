@@ -13,10 +13,10 @@ namespace UnityEngine
         public static float unscaledTime => (float)unscaled;
         public static float realtimeSinceStartup => (float)realtime;
 
+        // The clocks and the frame count go on across a reset, as a process's clock does, so no frame or time that a
+        // plug-in's static state remembers lies ahead of them.
         internal static void Reset()
         {
-            scaled = unscaled = realtime = 0;
-            frameCount = 0;
             deltaTime = unscaledDeltaTime = 1f / 60f;
             timeScale = 1f;
         }

@@ -38,8 +38,10 @@ namespace WELLEBEX.PauseMenu.Patches
         [HarmonyPrefix]
         private static bool Prefix()
         {
-            // 1. First priority: Custom native panels (HUD / Side)
-            if (Panels.WELLEBEXPanelController.CurrentOpenPanel != null
+            // 1. First priority: Custom native panels (HUD / Side), unless a popup sits over the
+            // panel: the panel leaves Escape to the popup then.
+            bool popupShown = InitUI.PopupManager != null && InitUI.PopupManager.GetPopupCount > 0;
+            if ((Panels.WELLEBEXPanelController.CurrentOpenPanel != null && !popupShown)
                 || Panels.WELLEBEXPanelController.LastEscConsumedFrame == UnityEngine.Time.frameCount)
             {
                 if (Panels.WELLEBEXPanelController.CurrentOpenPanel != null)
