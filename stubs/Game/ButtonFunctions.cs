@@ -42,8 +42,4 @@ public class ButtonFunctions : MonoBehaviour
     public void ReturnToLobby_Btn() { }
 
     public void ReturnToMainMenu_Btn() => SceneManager.LoadScene("MainMenu");
-
-    public void ApplySettings_Btn() => InitUI.Instance.ApplyChanges_Btn();
-
-    public void CloseSettings_Btn() => InitUI.Instance.CloseSettings();
 }

@@ -27,13 +27,16 @@ public class InitUI : StaticInstance<InitUI>
         if (ReferenceEquals(Instance, this)) { Instance = null; PopupManager = null; }
     }
 
-    // Binds the settings panel of the scene's InGameUICanvas.
+    // Binds the settings panel of the scene's InGameUICanvas and wires its Apply and Back buttons.
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         var canvas = GameObject.Find("InGameUICanvas");
         settingsPanel = canvas != null ? canvas.transform.Find("settingsPanel")?.gameObject : null;
         applyButton = settingsPanel != null ? settingsPanel.transform.Find("Panel/ApplyButton")?.GetComponent<Button>() : null;
         changesMade = false;
+        if (settingsPanel == null) return;
+        applyButton.onClick.AddListener(ApplyChanges_Btn);
+        settingsPanel.transform.Find("Panel/BackButton").GetComponent<Button>().onClick.AddListener(CloseSettings);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -136,9 +136,10 @@ internal static class Scenes
         Line(content.transform);
         DropdownRow("graphicsDrowdown", content.transform, "settings_graphics", new List<string> { "Low", "Medium", "High" }, 2);
         DropdownRow("m_VSyncDropdown", content.transform, "settings_vsync", new List<string> { "Off", "On" }, 1);
-        var apply = MenuButton("ApplyButton", panel.transform, "settings_apply", nameof(ButtonFunctions.ApplySettings_Btn));
+        // Apply and Back are wired by InitUI when it binds the scene's panel, so a copy of them calls nothing of the game.
+        var apply = MenuButton("ApplyButton", panel.transform, "settings_apply", null);
         apply.interactable = false;
-        MenuButton("BackButton", panel.transform, "settings_back", nameof(ButtonFunctions.CloseSettings_Btn));
+        MenuButton("BackButton", panel.transform, "settings_back", null);
     }
 
     private static void Line(Transform content)
@@ -207,7 +208,7 @@ internal static class Scenes
         setting.Dropdown = dropdown;
     }
 
-    // A button of the game's menus: Button, Image, ButtonFunctions (calling `function`), CanvasGroup, ButtonAnimation,
+    // A button of the game's menus: Button, Image, ButtonFunctions (calling `function`, when given), CanvasGroup, ButtonAnimation,
     // and its label in the child "Text".
     private static Button MenuButton(string name, Transform parent, string key, string function)
     {
@@ -215,7 +216,7 @@ internal static class Scenes
         var image = go.AddComponent<Image>();
         var button = go.AddComponent<Button>();
         button.targetGraphic = image;
-        go.AddComponent<ButtonFunctions>().Function = function;
+        if (function != null) go.AddComponent<ButtonFunctions>().Function = function;
         go.AddComponent<CanvasGroup>();
         go.AddComponent<ButtonAnimation>();
         Localized(Text("Text", go.transform, ""), key);

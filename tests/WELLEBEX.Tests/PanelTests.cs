@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using WELLEBEX.Panels;
 using Xunit;
@@ -11,6 +10,14 @@ namespace WELLEBEX.Tests
         private const string LibRows = Lib + "/Scroll View/Viewport/Content";
 
         private enum Quality { Low, High }
+
+        // Each start's Plugin.Awake adds the lib panel's rows again to the panel registered by the earlier starts of this
+        // test process; dropping it first gives this start a panel of its own rows only, as the game has.
+        private static GameSession FreshStart()
+        {
+            WELLEBEXPanel.Unregister("wellebex_lib_settings");
+            return new GameSession();
+        }
 
         // MORE > WELLEBEX-LIB > SETTINGS, in the main menu or (paused) in game.
         private static void OpenLibSettings(GameSession game, bool inGame = false)
@@ -28,7 +35,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void LibSettings_ShowsItsRows_AppliesTheToggle_AndExports()
         {
-            using (var game = new GameSession())
+            using (var game = FreshStart())
             {
                 OpenLibSettings(game);
                 string panel = game.Tree(Lib);
@@ -53,15 +60,15 @@ namespace WELLEBEX.Tests
                 game.Do("key Escape", "key Escape"); // out of the drawers, back to the main menu's own buttons
                 game.StartGame();
                 OpenLibSettings(game, inGame: true);
-                Assert.Contains("wellebex_pref_verbose on", game.Tree(Lib));
-                Assert.Contains("ValueText \"1.5x\"", game.Tree(Lib));
+                Assert.Contains("wellebex_pref_verbose on", game.Tree(LibRows + "/wellebex_pref_verbose"));
+                Assert.Contains("ValueText \"1.5x\"", game.Tree(LibRows + "/wellebex_pref_ui_scale"));
             }
         }
 
         [Fact]
         public void ClosingWithPendingChanges_AsksFirst_CancelKeeps_DiscardReverts_WithoutChangesClosesAtOnce()
         {
-            using (var game = new GameSession())
+            using (var game = FreshStart())
             {
                 game.StartGame();
                 OpenLibSettings(game, inGame: true);
@@ -69,7 +76,7 @@ namespace WELLEBEX.Tests
                 Assert.Contains("Title \"DISCARD CHANGES\"", game.Tree("InitUI/PopupCanvas"));
                 game.Do($"click {Popup(game)}/Buttons/NoButton");
                 Assert.True(game.IsActive(Lib));
-                Assert.Contains("wellebex_pref_verbose on", game.Tree(LibRows));
+                Assert.Contains("wellebex_pref_verbose on", game.Tree(LibRows + "/wellebex_pref_verbose"));
 
                 game.Do("key Escape");
                 Assert.Contains("\"Discard\"", game.Tree("InitUI/PopupCanvas"));
@@ -79,7 +86,7 @@ namespace WELLEBEX.Tests
                 Assert.True(game.IsActive("InGameUICanvas/pausePanel"));
 
                 game.Do("click InGameUICanvas/pausePanel/Buttons/Buttons/WELLEBEX_PauseSlot_1");
-                Assert.Contains("wellebex_pref_verbose off", game.Tree(LibRows));
+                Assert.Contains("wellebex_pref_verbose off", game.Tree(LibRows + "/wellebex_pref_verbose"));
                 game.Do("key Escape");
                 Assert.False(game.IsActive(Lib));
                 Assert.Equal(0, game.Find("InitUI/PopupCanvas").transform.childCount);
