@@ -14,17 +14,6 @@ namespace WELLEBEX.Tests
         private const string More = Buttons + "/WELLEBEX_MoreButton";
         private const string Popups = "InitUI/PopupCanvas";
 
-        /// <summary>
-        /// A session whose Escape no earlier test swallows: Time.frameCount starts again at 0 in each session, while
-        /// the library's static "Escape used in frame N" marks live on in the test process.
-        /// </summary>
-        internal static GameSession NewGame()
-        {
-            foreach (var type in new[] { typeof(WELLEBEX.Popups.WELLEBEXPopup), typeof(WELLEBEX.Panels.WELLEBEXPanelController), typeof(WELLEBEX.Screens.WELLEBEXScreenController) })
-                type.GetProperty("LastEscConsumedFrame").SetValue(null, -1);
-            return new GameSession();
-        }
-
         private static string Slot(int i) => Buttons + "/WELLEBEX_ModSlot_" + i;
 
         // The labels of the filled slots, top to bottom ("[off]" kept for disabled ones).
@@ -38,7 +27,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void More_ListsEntries_LibDrawerHoldsAboutAndSettings_AboutPopup_BackAndEscapeStepOut()
         {
-            using (var game = NewGame())
+            using (var game = new GameSession())
             {
                 game.Do("click " + More);
                 string root = game.Tree(Buttons);
@@ -87,7 +76,7 @@ namespace WELLEBEX.Tests
             int clicks = 0;
             try
             {
-                using (var game = NewGame())
+                using (var game = new GameSession())
                 {
                     WELLEBEXMainMenu.RegisterButton("t_mm_button", "Mod Button", () => clicks += 1);
                     MainMenuDrawer sub = WELLEBEXMainMenu.RegisterSubmenu("t_mm_sub", "Mod Sub", paginated: false);
@@ -126,7 +115,7 @@ namespace WELLEBEX.Tests
             bool visible = false;
             try
             {
-                using (var game = NewGame())
+                using (var game = new GameSession())
                 {
                     MainMenuDrawer drawer = WELLEBEXMainMenu.RegisterSubmenu("t_mm_rules", "Rules", priority: -200);
                     drawer.AddButton("a", "First", () => { });
@@ -163,7 +152,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void ThrowingClick_GoesToCrashHandler_ModeAndDrawerCallsDriveTheView()
         {
-            using (var game = NewGame())
+            using (var game = new GameSession())
             {
                 MainMenuDrawer drawer = WELLEBEXMainMenu.RegisterSubmenu("t_mm_calls", "Calls", priority: -200);
                 drawer.AddButton("t_mm_throw", "Throw", () => throw new MissingMethodException("Method not found: 'void Some.Mod.Call()'"));

@@ -27,7 +27,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void ExampleConfirmAndAcceptDecline_ShowTheirTexts_AnswersRunTheCallbacksAndClose()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 OpenExamples(game);
                 game.Do("click " + Menu + "/WELLEBEX_ModSlot_0");
@@ -50,7 +50,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void Show_AppliesColoursDefaultsSizeAndSquish_CloseXOnlyForTwoButtons_KeepsOpenWithoutDispose()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 string ad = Path(WELLEBEXPopup.ShowAcceptDecline("Invite", "Come?", titleHex: "#FF0000", declineText: null));
                 Assert.Contains("NoButton\n      Text \"Decline\"", game.Tree(ad));
@@ -86,7 +86,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void ExampleLoading_ShowsSpinnerAndMessage_ClosesAndRunsOnFinishedWhenItsConditionHolds()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 OpenExamples(game);
                 game.Do("click " + Menu + "/WELLEBEX_ModSlot_2");
@@ -106,7 +106,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void Loading_WithCloseButton_CancelRunsOnCancelNotOnFinished()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 bool done = false, finished = false, cancelled = false;
                 Popup popup = WELLEBEXPopup.ShowLoading("Wait", "Working", new WaitUntil(() => done), () => finished = true,
@@ -123,7 +123,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void UpdateTitleAndMessage_Close_CloseAll_ChangeWhatIsShownAndTheCount()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 Popup first = WELLEBEXPopup.ShowConfirmation("One", "First", titleHex: null);
                 Popup second = WELLEBEXPopup.ShowInfo("Two", "Second");
@@ -150,7 +150,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void EscapeInMainMenu_PressesTheChosenButtonOrNoWithWarning_EvenOverAPanel_OtherPopupsSwallowIt()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 OpenExamples(game);
                 string answer = null;
@@ -183,7 +183,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void EscapeInGame_DismissesTheWellebexPopupOrIsSwallowed_PauseMenuStaysOnItsDrawer()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 const string more = "InGameUICanvas/pausePanel/Buttons/Buttons/WELLEBEX_PauseMoreButton";
                 game.StartGame();
@@ -206,7 +206,7 @@ namespace WELLEBEX.Tests
         [Fact]
         public void Show_NullThrows_BeforeInitUIExistsThrowsAndCloseAllDoesNothing()
         {
-            using (var game = MainMenuTests.NewGame())
+            using (var game = new GameSession())
             {
                 Assert.Throws<ArgumentNullException>(() => WELLEBEXPopup.Show(null));
                 WELLEBEXPopup.ShowInfo("Open", "Stays until the game stops.");
