@@ -48,6 +48,10 @@ namespace WELLEBEX.Tests
                 Assert.Single(game.Find(Popups).transform.Cast<Transform>());
                 game.Do($"click {Popups}/{TopPopup(game)}/Buttons/YesButton");
                 Assert.True(EngineHost.QuitRequested);
+
+                // Without a minimum version, the library the caller was built against is expected: this one.
+                WELLEBEXCrashHandler.HandleException(new MissingFieldException("WELLEBEX.ZUIAPI", "Accent"), "the tests", typeof(CrashAndModuleTests).Assembly);
+                Assert.Contains("Expected WELLEBEX-Lib: v0.1.0\n", game.Log);
             }
             Directory.Delete(root, true);
         }
