@@ -19,8 +19,8 @@ namespace WELLEBEX.Core
         /// </summary>
         private static bool _initialized;
         /// <summary>
-        /// The frame and member name of the last report are stored so that the log hook ignores the
-        /// same exception in the same frame once HandleException has reported it.
+        /// The member name of the last report (with its frame) is stored so that the log hook ignores
+        /// the same exception once it has been reported, by HandleException or by the hook itself.
         /// </summary>
         private static int _lastHandledFrame = -1;
         private static string _lastHandledSignature = string.Empty;
@@ -95,7 +95,7 @@ namespace WELLEBEX.Core
                 $"  Exception: {ex}");
 
             // This must be recorded before the popup, so the log callback for the same exception
-            // in this frame is suppressed.
+            // is suppressed.
             _lastHandledFrame = Time.frameCount;
             _lastHandledSignature = missingMember;
 
@@ -150,9 +150,9 @@ namespace WELLEBEX.Core
                 : condition;
 
             string missingMember = ExtractMissingMemberText(exceptionType, message);
-            // The same member in the same frame is reported only once. The same member in a later
-            // frame is reported again.
-            if (Time.frameCount == _lastHandledFrame && string.Equals(_lastHandledSignature, missingMember, StringComparison.Ordinal))
+            // The same member is reported only once, also when a mod's per-frame update logs it
+            // again in later frames; another member in between lets it be reported again.
+            if (string.Equals(_lastHandledSignature, missingMember, StringComparison.Ordinal))
                 return;
 
             _lastHandledFrame = Time.frameCount;
@@ -267,8 +267,8 @@ namespace WELLEBEX.Core
                     }
 
                     // The second pass allows WELLEBEX itself, for when no other mod appears in the
-                    // trace.
-                    if (callerAssembly == null)
+                    // trace and no caller hint was given.
+                    if (callerAssembly == null && callerHint == null)
                     {
                         for (int i = 0; i < frames.Length; i++)
                         {

@@ -215,8 +215,7 @@ namespace WELLEBEX.Core
                 // lists them.
                 for (int i = 0; i < names.Length; i++)
                 {
-                    if (names[i].EndsWith(name, StringComparison.OrdinalIgnoreCase)
-                        || names[i].EndsWith("." + name, StringComparison.OrdinalIgnoreCase))
+                    if (names[i].EndsWith("." + name, StringComparison.OrdinalIgnoreCase))
                     {
                         resourceName = names[i];
                         break;

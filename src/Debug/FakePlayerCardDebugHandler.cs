@@ -239,9 +239,8 @@ namespace WELLEBEX.Debug
             {
                 // 3 or more buttons, paginated, or not enough space: the volume slider can't be shown.
                 if (_voiceChatSliderObj != null) _voiceChatSliderObj.SetActive(false);
-                // Reads _voiceSideObj without a null check, so it needs a card that has a
-                // "VoiceSide" child.
-                _voiceSideObj.SetActive(true);
+                // A card without a "VoiceSide" child has nothing to show here.
+                if (_voiceSideObj != null) _voiceSideObj.SetActive(true);
                 
                 if (_voiceSideRect != null)
                 {

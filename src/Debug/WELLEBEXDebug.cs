@@ -115,7 +115,14 @@ namespace WELLEBEX.Debug
                 // A copy is iterated so the list can be cleared safely afterwards.
                 foreach (string id in _dynamicTestButtons.ToArray())
                 {
+                    // The icon made for the button is released with it.
+                    Sprite icon = WELLEBEXPauseMenu.PlayerActions.FirstOrDefault(a => a.Id == id)?.Icon;
                     WELLEBEXPauseMenu.RemovePlayerActionButton(id);
+                    if (icon != null)
+                    {
+                        UnityEngine.Object.Destroy(icon.texture);
+                        UnityEngine.Object.Destroy(icon);
+                    }
                 }
                 _dynamicTestButtons.Clear();
                 WELLEBEXInfoText.Show("Cleared dynamic test action buttons.", 2f, true, true);

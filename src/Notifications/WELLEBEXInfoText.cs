@@ -203,10 +203,11 @@ namespace WELLEBEX.Notifications
             // 4. Wait
             yield return new WaitForSecondsRealtime(Mathf.Max(0.1f, duration));
 
-            // 5. Deactivate native info banner container
-            infoText.text = string.Empty;
+            // 5. Deactivate native info banner container (gone if the game scene unloaded while a
+            // persistent host waited)
+            if (infoText != null) infoText.text = string.Empty;
             RestoreDefaultSorting(infoObject);
-            infoObject.SetActive(false);
+            if (infoObject != null) infoObject.SetActive(false);
             // Cleared here too so Dismiss called after the timer ends does not stop a finished
             // coroutine.
             _activeCoroutine = null;

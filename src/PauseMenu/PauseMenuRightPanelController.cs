@@ -201,6 +201,20 @@ namespace WELLEBEX.PauseMenu
                     item.transform.SetParent(null, false);
                     spawnedItems.RemoveAt(i);
                 }
+                else if (item != null)
+                {
+                    // A card's own custom root sits inside the card, and is set aside the same way
+                    // before the card is destroyed.
+                    for (int c = item.transform.childCount - 1; c >= 0; c--)
+                    {
+                        Transform child = item.transform.GetChild(c);
+                        if (child.name.StartsWith("WELLEBEX_RightCustomContent_", StringComparison.Ordinal))
+                        {
+                            child.gameObject.SetActive(false);
+                            child.SetParent(null, false);
+                        }
+                    }
+                }
             }
         }
 
@@ -565,11 +579,12 @@ namespace WELLEBEX.PauseMenu
             Color activeColor = card.SelectedColor ?? new Color(0.12f, 0.22f, 0.32f, 0.92f);
             Color applyColor = card.BackgroundColor ?? (card.IsSelected ? activeColor : normalColor);
 
-            // Re-apply background to the raw GameObject
+            // Re-apply background to the raw GameObject. A clickable card's tint multiplies onto
+            // the image, so there the image stays white and the tint carries the colour.
             Image? image = cardObj.GetComponent<Image>();
             if (image != null)
             {
-                image.color = applyColor;
+                image.color = card.OnClick != null ? Color.white : applyColor;
             }
 
             Button? btn = cardObj.GetComponent<Button>();
@@ -596,6 +611,12 @@ namespace WELLEBEX.PauseMenu
             if (card.CustomContentRoot != null)
             {
                 GameObject custom = card.CustomContentRoot;
+                // The prefix marks the root as caller-owned, so DetachCustomContentFromList sets it
+                // aside instead of destroying it with the card.
+                if (!custom.name.StartsWith("WELLEBEX_RightCustomContent_", StringComparison.Ordinal))
+                {
+                    custom.name = "WELLEBEX_RightCustomContent_" + custom.name;
+                }
                 // Reparenting happens only when needed, so repeated refreshes leave an
                 // already-placed root alone.
                 if (custom.transform.parent != cardObj.transform)

@@ -580,9 +580,8 @@ namespace WELLEBEX.Screens
         private string GetBreadcrumbText()
         {
             var screenTitle = !string.IsNullOrEmpty(Screen.Title) ? Screen.Title.ToUpperInvariant() : "SCREEN";
-            // Unlike the left header, this hex is inserted exactly as given, so it is expected to
-            // include '#'.
-            var screenHex = !string.IsNullOrEmpty(Screen.TitleHex) ? Screen.TitleHex : "#FFFFFF";
+            // As in the left header, TitleHex works with or without a leading '#'.
+            var screenHex = !string.IsNullOrEmpty(Screen.TitleHex) ? "#" + Screen.TitleHex.TrimStart('#') : "#FFFFFF";
 
             if (_navigationStack.Count == 0)
             {

@@ -381,9 +381,11 @@ namespace WELLEBEX.Settings
                 Graphic[] graphics = buttonGo.GetComponentsInChildren<Graphic>(true);
                 foreach (Graphic graphic in graphics)
                 {
-                    // Text is skipped so the tint does not cover TextColor.
+                    // Text is skipped so the tint does not cover TextColor. The tint multiplies
+                    // onto the target graphic, so that one stays white and the tint gives it the
+                    // colours below.
                     if (graphic is TMP_Text) continue;
-                    graphic.color = baseColor;
+                    graphic.color = graphic == _button.targetGraphic ? Color.white : baseColor;
                 }
 
                 ColorBlock colors = _button.colors;

@@ -481,8 +481,8 @@ public static class WELLEBEXSettings
     public static void Shutdown()
     {
         SceneManager.sceneLoaded -= OnSceneLoaded;
-        // Items are destroyed and cleared, but the OnChangesMade handler stays attached, and
-        // calling Initialize again attaches it a second time.
+        // The OnChangesMade handler is taken off too, since Initialize attaches it again.
+        _container.OnChangesMade -= MarkChangesMade;
         _container.DestroyItems();
         _coroutineHost = null;
         _initialized = false;

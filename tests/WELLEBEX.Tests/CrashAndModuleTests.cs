@@ -71,6 +71,11 @@ namespace WELLEBEX.Tests
                 Assert.Contains("TypeLoadException", popup);
                 Assert.Contains("WELLEBEX.Screens.ScreenTabs", popup);
                 Assert.Contains("WELLEBEX-Lib (v0.1.0)", popup);
+
+                // A mod's per-frame update logs the same error again in later frames: no second popup.
+                game.Do("wait 0.1");
+                UnityEngine.Debug.LogException(new TypeLoadException("Could not load type 'WELLEBEX.Screens.ScreenTabs'."));
+                Assert.Single(game.Find(Popups).transform.Cast<Transform>());
             }
         }
 

@@ -120,7 +120,7 @@ namespace WELLEBEX.Tests
                     panel.AddDropdown("test_voice", "Voice", new[] { "Low", "High" }, 1);
                     panel.AddDropdown("test_quality", "Quality", Quality.High, q => said.Add("quality " + q));
                     panel.AddButton("test_reset", "Reset all", "RESET", () => said.Add("reset"), 200f, 40f,
-                        Settings.ButtonAlignment.Left, "#FF0000", "#FFFFFF", 18f);
+                        Settings.ButtonAlignment.Left, "#808080", "#FFFFFF", 18f);
 
                     WELLEBEXPanel.Open("test_mod_panel");
                     panel.AddToggle("test_late", "Added While Open", true);
@@ -132,6 +132,9 @@ namespace WELLEBEX.Tests
                         "\"Added While Open\"", "ApplyButton [off]", "RevertButton [off]\n    Text \"REVERT\"", "Text \"APPLY\"" })
                         Assert.Contains(text, shown);
 
+                    // The colour tint multiplies onto its graphic: together they show the button's own colour.
+                    var reset = game.Find($"{rows}/test_reset/test_reset_Btn").GetComponent<UnityEngine.UI.Button>();
+                    Assert.Equal(Core.UIUtils.ParseColor("#808080"), reset.targetGraphic.color * reset.colors.normalColor);
                     game.Do($"click {rows}/test_reset/test_reset_Btn", $"slide {rows}/test_volume 8");
                     Assert.DoesNotContain("[off]", game.Tree(root + "/RevertButton"));
                     game.Do($"click {root}/RevertButton");

@@ -198,6 +198,7 @@ namespace WELLEBEX.Tests
                 {
                     game.StartGame();
                     var drawer = WELLEBEXPauseMenu.RegisterSubmenu("t_rp_drawer", "Roster", true, -500);
+                    WELLEBEXPauseMenu.RegisterSubmenu("t_rp_other", "Other", true, -499).RightPanel.AddCard("other", "Other");
                     var panel = drawer.RightPanel.SetHeader("TEAM", "(1/8)", "#FFD700");
                     var card = panel.AddCard("alpha", "Alpha", "Leader", null, () => clicks.Add("card"), 60f)
                         .AddRightButton("r", null, "Kick", () => clicks.Add("right"))
@@ -231,10 +232,12 @@ namespace WELLEBEX.Tests
                     button.SetInteractable(false).SetLabel("Later");
                     card.SetText("Alpha Prime").SetRightText("LV 4").SetHeight(90f).SetSelected(true, "#336699");
                     var alphaObject = game.Find(alpha);
-                    Assert.Equal(new Color(0.2f, 0.4f, 0.6f, 1f), alphaObject.GetComponent<Image>().color);
+                    // What shows is the image under the button's tint.
+                    Color Shown() => alphaObject.GetComponent<Image>().color * alphaObject.GetComponent<Button>().colors.normalColor;
+                    Assert.Equal(new Color(0.2f, 0.4f, 0.6f, 1f), Shown());
                     Assert.Equal(90f, alphaObject.GetComponent<LayoutElement>().preferredHeight);
                     card.SetBackgroundColor("#FF0000");
-                    Assert.Equal(Color.red, alphaObject.GetComponent<Image>().color);
+                    Assert.Equal(Color.red, Shown());
                     panel.RemoveElement("beta");
                     panel.AddCard("gamma", "Gamma");
                     panel.SetTitle("SQUAD", "(2/8)");
@@ -249,6 +252,8 @@ namespace WELLEBEX.Tests
                     Assert.Contains("WELLEBEX_RightCard_gamma", shown);
                     Assert.Contains("ConnectedPlayers \"SQUAD\"\n    ConnectedPlayersCountIndicatorText \"(2/8)\"", shown);
                     Assert.Contains("WELLEBEX_RightCustomContent_Art", shown);
+                    var badge = new GameObject("Badge", typeof(RectTransform));
+                    card.AttachCustomContent(badge);
 
                     game.Do("key Escape");
                     Assert.False(game.IsActive(RightPanel));
@@ -260,10 +265,15 @@ namespace WELLEBEX.Tests
                     // A drawer without right-panel content keeps the players list.
                     game.Do("click " + Slot(Array.IndexOf(SlotLabels(game), "WELLEBEX-LIB")));
                     Assert.True(game.IsActive(Players));
+
+                    // Another drawer's panel replaces these cards; a card's own content is set aside with them and comes back.
+                    game.Do("key Escape", "click " + Slot(1), "key Escape", "click " + Slot(0));
+                    Assert.True(badge != null && badge.activeInHierarchy && badge.transform.parent.name == "WELLEBEX_RightCard_alpha");
                 }
                 finally
                 {
                     WELLEBEXPauseMenu.UnregisterButton("t_rp_drawer");
+                    WELLEBEXPauseMenu.UnregisterButton("t_rp_other");
                 }
             }
         }
