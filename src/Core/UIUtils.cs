@@ -28,7 +28,7 @@ namespace WELLEBEX.Core
             if (string.IsNullOrEmpty(colorStr)) return fallback;
             if (ColorUtility.TryParseHtmlString(colorStr, out Color c)) return c;
             // Try without '#' prefix
-            if (ColorUtility.TryParseHtmlString("#" + colorStr.TrimStart('#'), out Color c2)) return c2;
+            if (ColorUtility.TryParseHtmlString("#" + colorStr.TrimStart('#'), out Color prefixed)) return prefixed;
             return fallback;
         }
 
@@ -39,7 +39,7 @@ namespace WELLEBEX.Core
             // fallback colour.
             if (string.IsNullOrEmpty(colorStr)) return null;
             if (ColorUtility.TryParseHtmlString(colorStr, out Color c)) return c;
-            if (ColorUtility.TryParseHtmlString("#" + colorStr.TrimStart('#'), out Color c2)) return c2;
+            if (ColorUtility.TryParseHtmlString("#" + colorStr.TrimStart('#'), out Color prefixed)) return prefixed;
             return null;
         }
     }

@@ -69,18 +69,18 @@ namespace WELLEBEX.Debug
             {
                 _kickBtn = kickTf.gameObject;
                 _kickBtn.SetActive(false);
-                var b = _kickBtn.GetComponent<Button>();
-                if (b != null)
+                var btnOld = _kickBtn.GetComponent<Button>();
+                if (btnOld != null)
                 {
-                    var colors = b.colors;
-                    var transition = b.transition;
-                    var targetGraphic = b.targetGraphic;
+                    var colors = btnOld.colors;
+                    var transition = btnOld.transition;
+                    var targetGraphic = btnOld.targetGraphic;
 
                     // The whole Button is swapped out so that no click handler copied from the
                     // real card can fire. Its colors, transition and target graphic are kept. It
                     // is destroyed at once so that the new Button is added to an object that no
                     // longer has the old one.
-                    DestroyImmediate(b);
+                    DestroyImmediate(btnOld);
                     var newBtn = _kickBtn.AddComponent<Button>();
                     newBtn.navigation = new Navigation { mode = Navigation.Mode.None };
                     newBtn.colors = colors;
@@ -104,10 +104,10 @@ namespace WELLEBEX.Debug
                 // The slider's range is 0 to 2, so the default volume of 1 sits in the middle.
                 _voiceSideObj.SetActive(true);
 
-                var silderTf = vsTf.Find("VoiceChatSlider");
-                if (silderTf != null)
+                var sliderTf = vsTf.Find("VoiceChatSlider");
+                if (sliderTf != null)
                 {
-                    _voiceChatSliderObj = silderTf.gameObject;
+                    _voiceChatSliderObj = sliderTf.gameObject;
                     var slider = _voiceChatSliderObj.GetComponent<Slider>();
                     if (slider != null)
                     {

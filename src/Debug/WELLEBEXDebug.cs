@@ -238,8 +238,8 @@ namespace WELLEBEX.Debug
                     }
                     else if (dist < (innerR * 0.55f))
                     {
-                        float holeA = Mathf.SmoothStep(0f, 1f, ((innerR * 0.55f) - dist) / 1.5f);
-                        pixels[idx] = new Color(1f, 1f, 1f, holeA);
+                        float dotAlpha = Mathf.SmoothStep(0f, 1f, ((innerR * 0.55f) - dist) / 1.5f);
+                        pixels[idx] = new Color(1f, 1f, 1f, dotAlpha);
                     }
                     else
                     {

@@ -99,8 +99,8 @@ namespace WELLEBEX.MainMenu
                             WELLEBEX.Popups.WELLEBEXPopup.LastEscConsumedFrame = Time.frameCount;
                             // When no escape choice is set, Escape acts as the secondary (No)
                             // button.
-                            WELLEBEX.Popups.PopupChoice choiceVal = behavior.Options.EscapeChoice ?? WELLEBEX.Popups.PopupChoice.Secondary;
-                            if (choiceVal == WELLEBEX.Popups.PopupChoice.Primary)
+                            WELLEBEX.Popups.PopupChoice escapeChoice = behavior.Options.EscapeChoice ?? WELLEBEX.Popups.PopupChoice.Secondary;
+                            if (escapeChoice == WELLEBEX.Popups.PopupChoice.Primary)
                             {
                                 popup.ClickYes_Btn();
                             }

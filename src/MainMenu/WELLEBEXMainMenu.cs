@@ -256,12 +256,12 @@ namespace WELLEBEX.MainMenu
 
             Transform hostT = buttonsParent.Find("StartHostButton");
             Transform findT = buttonsParent.Find("FindGameButton");
-            Transform setT = buttonsParent.Find("SettingsButton");
+            Transform settingsT = buttonsParent.Find("SettingsButton");
             Transform quitT = buttonsParent.Find("QuitGameButton");
 
             // All four buttons must exist before installing; a partial menu is left for a later
             // attempt.
-            if (hostT == null || findT == null || setT == null || quitT == null)
+            if (hostT == null || findT == null || settingsT == null || quitT == null)
             {
                 return false;
             }
@@ -270,7 +270,7 @@ namespace WELLEBEX.MainMenu
             controller.Initialize(
                 hostBtn: hostT.gameObject,
                 joinBtn: findT.gameObject,
-                settingsBtn: setT.gameObject,
+                settingsBtn: settingsT.gameObject,
                 quitBtn: quitT.gameObject
             );
 

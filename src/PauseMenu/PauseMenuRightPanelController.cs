@@ -738,17 +738,17 @@ namespace WELLEBEX.PauseMenu
                     // to title sizes below.
                     rightText.fontSize = preferredHeight < 54f ? 14f : 17f;
 
-                    string rText = card.RightText;
+                    string rightTextMarkup = card.RightText;
                     if (!string.IsNullOrEmpty(card.RightTextHex))
                     {
-                        rText = $"<color=#{card.RightTextHex.TrimStart('#')}>{rText}</color>";
+                        rightTextMarkup = $"<color=#{card.RightTextHex.TrimStart('#')}>{rightTextMarkup}</color>";
                     }
                     else
                     {
                         // Right text is grey unless a color is given.
-                        rText = $"<color=#AAAAAA>{rText}</color>";
+                        rightTextMarkup = $"<color=#AAAAAA>{rightTextMarkup}</color>";
                     }
-                    rightText.text = rText;
+                    rightText.text = rightTextMarkup;
 
                     float rightTextWidth;
                     try
@@ -823,10 +823,10 @@ namespace WELLEBEX.PauseMenu
                         float titleFontSize = preferredHeight < 54f ? 16f : 21f;
                         nameText.fontSize = titleFontSize;
 
-                        string sColor = !string.IsNullOrEmpty(card.SubtitleHex) ? $"#{card.SubtitleHex.TrimStart('#')}" : "#AAAAAA";
+                        string subtitleColor = !string.IsNullOrEmpty(card.SubtitleHex) ? $"#{card.SubtitleHex.TrimStart('#')}" : "#AAAAAA";
                         // The subtitle goes on a second line at 72% size with tighter line height.
                         // The title size drops (16/21 instead of 18/23) to make room.
-                        nameText.text = $"{baseText}\n<line-height=85%><size=72%><color={sColor}>{card.Subtitle}</color></size></line-height>";
+                        nameText.text = $"{baseText}\n<line-height=85%><size=72%><color={subtitleColor}>{card.Subtitle}</color></size></line-height>";
                     }
                     else
                     {
@@ -1136,10 +1136,10 @@ namespace WELLEBEX.PauseMenu
             }
 
             // Absolute fallback
-            GameObject inGameUI = GameObject.Find("InGameUICanvas");
-            if (inGameUI != null)
+            GameObject canvasGo = GameObject.Find("InGameUICanvas");
+            if (canvasGo != null)
             {
-                Transform t = inGameUI.transform.Find("pausePanel/Players/Players");
+                Transform t = canvasGo.transform.Find("pausePanel/Players/Players");
                 if (t != null) return t.gameObject;
             }
 

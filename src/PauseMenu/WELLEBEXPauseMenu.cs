@@ -322,12 +322,12 @@ namespace WELLEBEX.PauseMenu
                 var topPanel = canvasGo.transform.Find("pausePanel/Players/Players/Top");
                 if (topPanel == null) return;
 
-                var titleGo = topPanel.Find("ConnectedPlayers");
-                var titleText = titleGo?.GetComponent<TMP_Text>();
-                var titleLocalized = titleGo?.GetComponent<LocalizedTextUI>();
+                var titleTransform = topPanel.Find("ConnectedPlayers");
+                var titleText = titleTransform?.GetComponent<TMP_Text>();
+                var titleLocalized = titleTransform?.GetComponent<LocalizedTextUI>();
 
-                var counterGo = topPanel.Find("ConnectedPlayersCountIndicatorText");
-                var counterText = counterGo?.GetComponent<TMP_Text>();
+                var counterTransform = topPanel.Find("ConnectedPlayersCountIndicatorText");
+                var counterText = counterTransform?.GetComponent<TMP_Text>();
 
                 if (titleText != null)
                 {
@@ -400,10 +400,10 @@ namespace WELLEBEX.PauseMenu
                         // as 1, so the text never reads "(0/4)". Example: three players gives
                         // "(3/4)". Both branches build the same string, so the cached counter only
                         // decides when the cache is refreshed.
-                        int players = (PlayerController.AllPlayers != null && PlayerController.AllPlayers.Count > 0) ? PlayerController.AllPlayers.Count : 1;
+                        int playerCount = (PlayerController.AllPlayers != null && PlayerController.AllPlayers.Count > 0) ? PlayerController.AllPlayers.Count : 1;
                         counterText.text = (!string.IsNullOrEmpty(_cachedVanillaCounter) && _cachedVanillaCounter.StartsWith("(", StringComparison.Ordinal)) 
-                            ? $"({players}/4)" 
-                            : $"({players}/4)";
+                            ? $"({playerCount}/4)" 
+                            : $"({playerCount}/4)";
                     }
                 }
             }

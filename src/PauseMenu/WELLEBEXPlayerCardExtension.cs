@@ -139,7 +139,7 @@ namespace WELLEBEX.PauseMenu
             // On a paginated page this is the number of buttons to spawn, not an absolute index.
             // On the last page of 7 actions it is min(3, 7 - 6) = 1. When not paginated every
             // action is shown from index 0.
-            int endIndex = isPaginated ? Mathf.Min(MAX_VISIBLE_SLOTS, customActionsCount - startIndex) : customActionsCount;
+            int countOnPage = isPaginated ? Mathf.Min(MAX_VISIBLE_SLOTS, customActionsCount - startIndex) : customActionsCount;
 
             // 2. Calculate base right-edge leftwards expansion
             bool isExternalPlayer = TargetPlayer == null || !TargetPlayer.IsMine;
@@ -155,8 +155,8 @@ namespace WELLEBEX.PauseMenu
                 // The next arrow is 26 wide with a centre pivot, so its centre sits 13 left of the
                 // current anchor. The anchor then moves a full 26 past it.
                 if (isExternalPlayer) currentRightAnchor -= 4f;
-                float nextArrowLeftAnchor = currentRightAnchor - 13f;
-                _nextArrowObj = CreateArrowButton("WELLEBEX_NextArrow", ">", new Vector2(nextArrowLeftAnchor, 0f), () =>
+                float nextArrowCenterX = currentRightAnchor - 13f;
+                _nextArrowObj = CreateArrowButton("WELLEBEX_NextArrow", ">", new Vector2(nextArrowCenterX, 0f), () =>
                 {
                     // totalPages is captured when the arrow is built. This is safe because every
                     // click calls RebuildButtons, which creates new arrows with a fresh count.
@@ -167,10 +167,10 @@ namespace WELLEBEX.PauseMenu
                 currentRightAnchor -= 26f;
             }
 
-            for (int i = 0; i < endIndex; i++)
+            for (int i = 0; i < countOnPage; i++)
             {
                 int actualActionIndex = startIndex + i;
-                // This guard repeats the endIndex bound and stops reading past the list.
+                // This guard repeats the countOnPage bound and stops reading past the list.
                 if (actualActionIndex >= customActionsCount) break;
 
                 var action = applicable[actualActionIndex];
@@ -198,8 +198,8 @@ namespace WELLEBEX.PauseMenu
             if (isPaginated)
             {
                 currentRightAnchor -= 4f;
-                float prevArrowLeftAnchor = currentRightAnchor - 13f;
-                _prevArrowObj = CreateArrowButton("WELLEBEX_PrevArrow", "<", new Vector2(prevArrowLeftAnchor, 0f), () =>
+                float prevArrowCenterX = currentRightAnchor - 13f;
+                _prevArrowObj = CreateArrowButton("WELLEBEX_PrevArrow", "<", new Vector2(prevArrowCenterX, 0f), () =>
                 {
                     // Adding totalPages before the modulo keeps the result non-negative, so page 0
                     // wraps to the last page.

@@ -354,15 +354,15 @@ public static class WELLEBEXPopup
             }
 
             // Second-button visibility.
-            bool showNoButtonInt = isDual;
-            var noBtnInt = NoButtonField.GetValue(popup) as GameObject;
-            if (noBtnInt != null)
+            bool showNoButton = isDual;
+            var noBtn = NoButtonField.GetValue(popup) as GameObject;
+            if (noBtn != null)
             {
-                noBtnInt.SetActive(showNoButtonInt);
+                noBtn.SetActive(showNoButton);
             }
 
             // Label, colour and size work for No is skipped when the button is hidden.
-            if (noBtnInt != null && showNoButtonInt)
+            if (noBtn != null && showNoButton)
             {
                 string noButtonLabel = options.NoText;
                 if (string.IsNullOrEmpty(noButtonLabel))
@@ -397,7 +397,7 @@ public static class WELLEBEXPopup
                 // Apply width/height to the No button's RectTransform if any dimension was provided.
                 if (options.ButtonWidth.HasValue || options.ButtonHeight.HasValue)
                 {
-                    var noRT = noBtnInt.GetComponent<RectTransform>();
+                    var noRT = noBtn.GetComponent<RectTransform>();
                     if (noRT != null)
                     {
                         var size = noRT.sizeDelta;
@@ -417,19 +417,19 @@ public static class WELLEBEXPopup
 
                 if (noBtnColor.HasValue)
                 {
-                    ApplyButtonColor(noBtnInt, noBtnColor.Value);
+                    ApplyButtonColor(noBtn, noBtnColor.Value);
                 }
             }
 
             // haveNoButton mirrors whether the second button is shown, so it is false for Alert.
-            HaveNoButtonField.SetValue(popup, showNoButtonInt);
+            HaveNoButtonField.SetValue(popup, showNoButton);
 
             // Close X defaults on only for dual-button popups.
-            bool showCloseOnDual = options.ShowCloseButton ?? showNoButtonInt;
-            var closeObj2 = CloseButtonField.GetValue(popup) as GameObject;
-            if (closeObj2 != null)
+            bool showCloseOnDual = options.ShowCloseButton ?? showNoButton;
+            var closeObj = CloseButtonField.GetValue(popup) as GameObject;
+            if (closeObj != null)
             {
-                closeObj2.SetActive(showCloseOnDual);
+                closeObj.SetActive(showCloseOnDual);
             }
         }
 

@@ -276,8 +276,8 @@ namespace WELLEBEX.Screens
         public static void EnsureInitialized(MonoBehaviour host)
         {
             if (Instance != null) return;
-            var gameObject = host != null ? host.gameObject : new GameObject("WELLEBEXScreenController");
-            Instance = gameObject.GetComponent<WELLEBEXScreenController>() ?? gameObject.AddComponent<WELLEBEXScreenController>();
+            var go = host != null ? host.gameObject : new GameObject("WELLEBEXScreenController");
+            Instance = go.GetComponent<WELLEBEXScreenController>() ?? go.AddComponent<WELLEBEXScreenController>();
             DontDestroyOnLoad(Instance.gameObject);
         }
 

@@ -373,7 +373,7 @@ namespace WELLEBEX.Screens
             // A null drawer counts as paginated and yields an empty list, which shows page 1 / 1
             // with blank slots.
             bool isPaginated = active == null || active.Paginated;
-            int maxSlots = isPaginated ? PaginatedSlotsPerPage : MaxSlots;
+            int visibleCapacity = isPaginated ? PaginatedSlotsPerPage : MaxSlots;
 
             var buttons = active != null ? active.GetSortedButtons() : new List<PauseMenuButtonRegistration>();
             int totalButtons = buttons.Count;
@@ -391,7 +391,7 @@ namespace WELLEBEX.Screens
 
             for (int i = 0; i < MaxSlots; i++)
             {
-                if (i < maxSlots)
+                if (i < visibleCapacity)
                 {
                     if (_modSlots[i] != null)
                     {
@@ -469,15 +469,15 @@ namespace WELLEBEX.Screens
                 }
                 if (_prevButton != null)
                 {
-                    bool prevFlag = CurrentPage > 0;
-                    _prevButton.interactable = prevFlag;
-                    if (prevFlag) _prevHoverEffect?.SetEnabledState(); else _prevHoverEffect?.SetDisabledState();
+                    bool canGoPrev = CurrentPage > 0;
+                    _prevButton.interactable = canGoPrev;
+                    if (canGoPrev) _prevHoverEffect?.SetEnabledState(); else _prevHoverEffect?.SetDisabledState();
                 }
                 if (_nextButton != null)
                 {
-                    bool nextFlag = CurrentPage < totalPages - 1;
-                    _nextButton.interactable = nextFlag;
-                    if (nextFlag) _nextHoverEffect?.SetEnabledState(); else _nextHoverEffect?.SetDisabledState();
+                    bool canGoNext = CurrentPage < totalPages - 1;
+                    _nextButton.interactable = canGoNext;
+                    if (canGoNext) _nextHoverEffect?.SetEnabledState(); else _nextHoverEffect?.SetDisabledState();
                 }
             }
             else
@@ -660,12 +660,12 @@ namespace WELLEBEX.Screens
             hlg.childForceExpandHeight = true;
 
             var templateText = buttonTemplate.GetComponentInChildren<TextMeshProUGUI>(true);
-            var template_font = templateText != null ? templateText.font : null;
+            var templateFont = templateText != null ? templateText.font : null;
             var arrowBgColor = new Color(0.04f, 0.04f, 0.04f, 0.75f);
 
             // The arrow buttons and the indicator use the template's font so the row matches the
             // cloned buttons.
-            var prevBtn = CreateArrowButton("PrevPageButton", "<", () => PreviousPage(), out _prevButtonText, out _prevHoverEffect, template_font, arrowBgColor);
+            var prevBtn = CreateArrowButton("PrevPageButton", "<", () => PreviousPage(), out _prevButtonText, out _prevHoverEffect, templateFont, arrowBgColor);
             _prevButton = prevBtn.GetComponent<Button>();
 
             var indicatorObj = new GameObject("PageIndicator", typeof(RectTransform), typeof(CanvasRenderer), typeof(Image));
@@ -689,14 +689,14 @@ namespace WELLEBEX.Screens
             textRt.anchoredPosition = Vector2.zero;
 
             _pageIndicatorText = textObj.AddComponent<TextMeshProUGUI>();
-            if (template_font != null) _pageIndicatorText.font = template_font;
+            if (templateFont != null) _pageIndicatorText.font = templateFont;
             _pageIndicatorText.margin = Vector4.zero;
             _pageIndicatorText.alignment = TextAlignmentOptions.Center;
             _pageIndicatorText.fontSize = 20f;
             _pageIndicatorText.color = new Color(0.8f, 0.8f, 0.8f, 1f);
             _pageIndicatorText.text = "PAGE 1 / 1";
 
-            var nextBtn = CreateArrowButton("NextPageButton", ">", () => NextPage(), out _nextButtonText, out _nextHoverEffect, template_font, arrowBgColor);
+            var nextBtn = CreateArrowButton("NextPageButton", ">", () => NextPage(), out _nextButtonText, out _nextHoverEffect, templateFont, arrowBgColor);
             _nextButton = nextBtn.GetComponent<Button>();
 
             _paginationRow.SetActive(false);

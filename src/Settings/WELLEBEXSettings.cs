@@ -470,8 +470,8 @@ public static class WELLEBEXSettings
         var go = GameObject.Find("InGameUICanvas");
         if (go != null) return go;
 
-        var allCanvases = Resources.FindObjectsOfTypeAll<GameObject>();
-        foreach (var obj in allCanvases)
+        var allObjects = Resources.FindObjectsOfTypeAll<GameObject>();
+        foreach (var obj in allObjects)
         {
             if (obj.name == "InGameUICanvas" && obj.scene.IsValid()) return obj;
         }
