@@ -196,8 +196,7 @@ namespace WELLEBEX.Core
             // Reports are shown in arrival order, and the queue is empty afterwards.
             while (_pendingReports.Count > 0)
             {
-                PendingCrashReport report = _pendingReports.Dequeue();
-                ShowCrashPopup(report);
+                ShowCrashPopup(_pendingReports.Dequeue());
             }
         }
 

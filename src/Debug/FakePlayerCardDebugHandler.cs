@@ -168,15 +168,15 @@ namespace WELLEBEX.Debug
             
             // Up to three actions fit without paging. For example, 7 actions give ceil(7 / 3) = 3
             // pages, and the last page shows 1 button.
-            bool paginate = totalActions > 3;
-            int totalPages = paginate ? Mathf.CeilToInt((float)totalActions / 3f) : 1;
+            bool paginate = totalActions > WELLEBEXPlayerCardExtension.MAX_VISIBLE_SLOTS;
+            int totalPages = paginate ? Mathf.CeilToInt(totalActions / (float)WELLEBEXPlayerCardExtension.MAX_VISIBLE_SLOTS) : 1;
 
             // Keeps _page in range when the number of actions has dropped since the last build.
             if (_page >= totalPages)
                 _page = Mathf.Max(0, totalPages - 1);
 
-            int startIndex = _page * 3;
-            int countOnPage = paginate ? Mathf.Min(3, totalActions - startIndex) : totalActions;
+            int startIndex = _page * WELLEBEXPlayerCardExtension.MAX_VISIBLE_SLOTS;
+            int countOnPage = paginate ? Mathf.Min(WELLEBEXPlayerCardExtension.MAX_VISIBLE_SLOTS, totalActions - startIndex) : totalActions;
 
             // Lays the controls out from the right edge, moving left. Without paging, each button
             // takes a 6 gap plus 44 of width: centres at -84 and -134, ending at -156. With
@@ -228,12 +228,12 @@ namespace WELLEBEX.Debug
             float rightEdge = 989f + actionsMargin;
 
             // Where voice would end after applying Tight spacing
-            float idealVoiceEndX = voiceStartX + 416f + 10f;
+            float idealVoiceEndX = voiceStartX + PlayerCardLayoutFix.FULL_VOICE_SIDE_WIDTH + 10f;
 
             bool needsCollapse = idealVoiceEndX > rightEdge;
             // Three or more actions always collapse to the speaker icon, even when they all fit on
             // one page.
-            bool collapseSpeaker = totalActions >= 3 || paginate || needsCollapse;
+            bool collapseSpeaker = totalActions >= WELLEBEXPlayerCardExtension.MAX_VISIBLE_SLOTS || paginate || needsCollapse;
 
             if (collapseSpeaker)
             {
@@ -448,7 +448,7 @@ namespace WELLEBEX.Debug
                 _kickBtn.SetActive(_isHovered);
 
             var actions = WELLEBEXPauseMenu.PlayerActions;
-            int startIndex = _page * 3;
+            int startIndex = _page * WELLEBEXPlayerCardExtension.MAX_VISIBLE_SLOTS;
             for (int i = 0; i < _actionBtns.Count; i++)
             {
                 if (_actionBtns[i] == null) continue;

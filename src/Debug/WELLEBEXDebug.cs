@@ -217,15 +217,15 @@ namespace WELLEBEX.Debug
         {
             Texture2D tex = new Texture2D(size, size, TextureFormat.ARGB32, false);
             Color[] pixels = new Color[size * size];
-            Vector2 center = new Vector2((float)size / 2f, (float)size / 2f);
-            float outerR = (float)size * 0.42f;
-            float innerR = (float)size * 0.24f;
+            Vector2 center = new Vector2(size / 2f, size / 2f);
+            float outerR = size * 0.42f;
+            float innerR = size * 0.24f;
 
             for (int y = 0; y < size; y++)
             {
                 for (int x = 0; x < size; x++)
                 {
-                    float dist = Vector2.Distance(new Vector2((float)x, (float)y), center);
+                    float dist = Vector2.Distance(new Vector2(x, y), center);
                     int idx = (y * size) + x;
 
                     if (dist >= innerR && dist <= outerR)
@@ -252,7 +252,7 @@ namespace WELLEBEX.Debug
             // Apply must follow SetPixels, or the GPU texture keeps the uninitialized data.
             tex.Apply();
             tex.filterMode = FilterMode.Bilinear;
-            return Sprite.Create(tex, new Rect(0f, 0f, (float)size, (float)size), new Vector2(0.5f, 0.5f));
+            return Sprite.Create(tex, new Rect(0f, 0f, size, size), new Vector2(0.5f, 0.5f));
         }
 
         public static void RemoveFakePlayer(GameObject card)
@@ -489,8 +489,7 @@ namespace WELLEBEX.Debug
                 sb.AppendLine("[WELLEBEX Main Menu Dump Error] " + ex.Message + "\n" + ex.StackTrace);
             }
 
-            string output = sb.ToString();
-            Plugin.Log.LogInfo(output);
+            Plugin.Log.LogInfo(sb.ToString());
         }
 
         private static void DumpTransform(Transform t, StringBuilder sb, string indent, int currentDepth = 0, int maxDepth = 6)

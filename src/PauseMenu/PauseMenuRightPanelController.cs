@@ -677,7 +677,7 @@ namespace WELLEBEX.PauseMenu
 
                     // With a 44 icon and leftZone 12, the icon is centered at 34 and the name
                     // starts at 12 + 44 + 14 = 70.
-                    nameX = leftZone + iconSize + 14f; // More zazor (gap) between icon and text
+                    nameX = leftZone + iconSize + 14f; // More gap between icon and text
                 }
                 else
                 {
@@ -820,8 +820,7 @@ namespace WELLEBEX.PauseMenu
 
                     if (!string.IsNullOrEmpty(card.Subtitle))
                     {
-                        float titleFontSize = preferredHeight < 54f ? 16f : 21f;
-                        nameText.fontSize = titleFontSize;
+                        nameText.fontSize = preferredHeight < 54f ? 16f : 21f;
 
                         string subtitleColor = !string.IsNullOrEmpty(card.SubtitleHex) ? $"#{card.SubtitleHex.TrimStart('#')}" : "#AAAAAA";
                         // The subtitle goes on a second line at 72% size with tighter line height.
@@ -830,8 +829,7 @@ namespace WELLEBEX.PauseMenu
                     }
                     else
                     {
-                        float titleFontSize = preferredHeight < 54f ? 18f : 23f;
-                        nameText.fontSize = titleFontSize;
+                        nameText.fontSize = preferredHeight < 54f ? 18f : 23f;
                         nameText.text = baseText;
                     }
                 }

@@ -419,7 +419,7 @@ namespace WELLEBEX.PauseMenu
             // and the bar's laid-out size at call time.
             float maxWidth = GetAvailableBreadcrumbWidth();
 
-            // Step A: Check if full breadcrumb fits
+            // Check if full breadcrumb fits
             string fullStr = string.Join(BreadcrumbSeparator, segments);
             if (GetTextWidth(fullStr) <= maxWidth)
             {

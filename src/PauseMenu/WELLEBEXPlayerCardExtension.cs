@@ -242,7 +242,7 @@ namespace WELLEBEX.PauseMenu
             // 989 as the card width this layout assumes. The name's right end adds 416 plus 10 of
             // padding to its start x, and the two are compared.
             float rightEdge = 989f + safeActionLeftEdge;
-            float nameRight = voiceStartX + 416f + 10f;
+            float nameRight = voiceStartX + WELLEBEX.Fixes.PlayerCardLayoutFix.FULL_VOICE_SIDE_WIDTH + 10f;
             bool nameOverlaps = nameRight > rightEdge;
 
             // Demote VoiceSide to overlay action palette if paginated, full actions, or name overlaps beyond safe limit
@@ -636,8 +636,7 @@ namespace WELLEBEX.PauseMenu
                 var action = applicable[actualActionIndex];
                 // Buttons marked AlwaysVisible stay shown without hover. The other buttons and
                 // both arrows appear only while the card is hovered.
-                bool show = action.AlwaysVisible || _isHovered;
-                buttonObj.SetActive(show);
+                buttonObj.SetActive(action.AlwaysVisible || _isHovered);
             }
 
             // Pagination arrows are only visible while hovered

@@ -457,11 +457,11 @@ namespace WELLEBEX.Screens
             {
                 // In paginated mode, slot 5 is inactive and the back button takes its position
                 // (offset + 5). The pagination row follows at offset + 6.
-                if (_backButtonObj != null) _backButtonObj.transform.SetSiblingIndex(headerOffset + 5);
+                if (_backButtonObj != null) _backButtonObj.transform.SetSiblingIndex(headerOffset + PaginatedSlotsPerPage);
                 if (_paginationRow != null)
                 {
                     _paginationRow.SetActive(true);
-                    _paginationRow.transform.SetSiblingIndex(headerOffset + 6);
+                    _paginationRow.transform.SetSiblingIndex(headerOffset + MaxSlots);
                 }
                 if (_pageIndicatorText != null)
                 {
@@ -484,7 +484,7 @@ namespace WELLEBEX.Screens
             {
                 // In non-paginated mode all six slots are used, so the back button moves after
                 // them to offset + 6.
-                if (_backButtonObj != null) _backButtonObj.transform.SetSiblingIndex(headerOffset + 6);
+                if (_backButtonObj != null) _backButtonObj.transform.SetSiblingIndex(headerOffset + MaxSlots);
                 if (_paginationRow != null) _paginationRow.SetActive(false);
             }
 

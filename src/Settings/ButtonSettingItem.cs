@@ -240,11 +240,9 @@ namespace WELLEBEX.Settings
 
             if (textObj != null)
             {
-                var tempHlgs = textObj.GetComponents<HorizontalLayoutGroup>();
-                foreach (var h in tempHlgs) UnityEngine.Object.DestroyImmediate(h);
+                foreach (var h in textObj.GetComponents<HorizontalLayoutGroup>()) UnityEngine.Object.DestroyImmediate(h);
 
-                var tempFitters = textObj.GetComponents<ContentSizeFitter>();
-                foreach (var f in tempFitters) UnityEngine.Object.DestroyImmediate(f);
+                foreach (var f in textObj.GetComponents<ContentSizeFitter>()) UnityEngine.Object.DestroyImmediate(f);
 
                 if (!hasLabel || Alignment == ButtonAlignment.Fill)
                 {
